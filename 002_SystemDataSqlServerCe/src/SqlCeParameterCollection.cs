@@ -151,7 +151,7 @@ namespace System.Data.SqlServerCe
 
 		public override void CopyTo (Array ar, int index)
 		{
-			parameters.CopyTo (ar, index);
+			((ICollection) paramList).CopyTo (ar, index);
 		}
 		
 		public override IEnumerator GetEnumerator ()

@@ -1,0 +1,9 @@
+namespace System.Data.SqlServerCe
+{
+	/// <summary>
+	/// The kind of repair SqlCeEngine.Repair asks for.
+	/// </summary>
+	public enum RepairOption
+	{
+	}
+}
