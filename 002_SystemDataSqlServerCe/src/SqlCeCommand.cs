@@ -24,7 +24,9 @@ namespace System.Data.SqlServerCe
 		object [] rangeStartData;
 		object [] rangeEndData;
 		bool designTimeVisible = true;
-		UpdateRowSource updatedRowSource = UpdateRowSource.Both;
+		// A reader runs its command more than once (SqlCeDataReader counts the rows first), so a
+		// data adapter's update commands run as non-queries unless the caller asks otherwise.
+		UpdateRowSource updatedRowSource = UpdateRowSource.None;
 
 		#region Constructors
 

@@ -31,9 +31,7 @@ namespace System.Data.SqlServerCe {
 		public SqlCeDataAdapter (string selectCommandText, string selectConnectionString)
 		{
 			adapter = new RedFiveLabs.SQLite.SqliteDataAdapter (selectCommandText, selectConnectionString);
-			// This command gets only the text and no connection; the connection string reaches
-			// only the inner adapter.
-			SelectCommand = new SqlCeCommand (selectCommandText);
+			SelectCommand = new SqlCeCommand (selectCommandText, new SqlCeConnection (selectConnectionString));
 		}
 
 		internal RedFiveLabs.SQLite.SqliteDataAdapter InternalAdapter {

@@ -1,9 +1,11 @@
 using System;
+using System.Data.Common;
 
 namespace System.Data.SqlServerCe
 {
 	/// <summary>
-	/// The SQLite error is not copied in, so NativeError and HResult stay 0 unless set elsewhere.
+	/// Where an engine error is wrapped, NativeError and HResult carry its error code and HResult;
+	/// otherwise they stay 0.
 	/// </summary>
 	public class SqlCeException : SystemException
 	{
@@ -20,6 +22,11 @@ namespace System.Data.SqlServerCe
 		internal SqlCeException (string message, Exception innerEx)
 			: base (message, innerEx)
 		{
+			DbException engineError = innerEx as DbException;
+			if (engineError != null) {
+				nativeError = engineError.ErrorCode;
+				hResult = engineError.HResult;
+			}
 		}
 
 		internal SqlCeException (string message, string source)
