@@ -45,7 +45,8 @@ namespace System.Data.SqlServerCe
             rangeEndData = endData;
             this.command = command;
 
-            if (command.CommandType == CommandType.TableDirect && command.RangeDefined)
+            if (command.CommandType == CommandType.TableDirect &&
+                (command.RangeDefined || !String.IsNullOrEmpty(command.IndexName)))
             {
                 List<string> indexColumns = GetColumnNameFromIndex();
                 // The range filter in Read and Seek depends on rows arriving in index order. The
@@ -432,6 +433,9 @@ namespace System.Data.SqlServerCe
 
         public override int GetOrdinal(string name)
         {
+            // A Seek that ends on the last row closes the reader, so a saved row is looked up here.
+            if (lastRow != null)
+                return columnNameLookup.GetIndex(name);
             return reader.GetOrdinal(name);
         }
 
@@ -460,11 +464,10 @@ namespace System.Data.SqlServerCe
         {
             if (lastRow != null)
             {
-                // The saved row is copied into values first, but reader.GetValues is still called
-                // after it. Its values and count are what the caller finally gets.
-                int allocatedColumnCount = Math.Min(values.Length, FieldCount);
+                int allocatedColumnCount = Math.Min(values.Length, lastRow.Length);
                 for (int i = 0; i < allocatedColumnCount; i++)
                     values[i] = lastRow[i];
+                return allocatedColumnCount;
             }
             return reader.GetValues(values);
         }
@@ -513,24 +516,24 @@ namespace System.Data.SqlServerCe
         public override Boolean Read()
         {
             try {
+                // Seek may have saved the previous row into lastRow. The first Read after a Seek
+                // reports the sought row; the next one clears lastRow and reports success, so the
+                // caller then sees the live row the reader already sits on, if there is one.
+                if (!seekedToRow && lastRow != null)
+                {
+                    //We need to reset back to our previous row.
+                    lastRow = null;
+                    return !IsClosed;
+                }
+                else if (seekedToRow)
+                {
+                    seekedToRow = false;
+                    return true;
+                }
+
                 //Is this a TableDirect + Range?
                 if (command.CommandType == CommandType.TableDirect && command.RangeDefined)
                 {
-                    // Seek may have saved the previous row into lastRow. The first Read after such
-                    // a Seek clears it and reports success, so the caller then sees the live row
-                    // the reader already sits on.
-                    if (!seekedToRow && lastRow != null)
-                    {
-                        //We need to reset back to our previous row.
-                        lastRow = null;
-                        return true;
-                    }
-                    else if (seekedToRow)
-                    {
-                        seekedToRow = false;
-                        return true;
-                    }
-
                     //Because sqlite does not support range for TableDirect,
                     // we have to filter rows ourselves, going through the index order.
                     
@@ -722,13 +725,19 @@ namespace System.Data.SqlServerCe
                 //So this row is ok :D
                 if (!isValid)
                     continue;
-                
+
+                // Before and LastEqual answer with the saved row; without one no row meets the key.
+                if (lastRow == null && (options & (DbSeekOptions.Before | DbSeekOptions.LastEqual)) != 0)
+                    return false;
+
                 // Tells the next Read to report this row without advancing past it.
                 seekedToRow = true;
                 return true;
             }
             reader.Close();
-            return false;
+            // A saved row that no later row followed is the answer, e.g. LastEqual on the last key.
+            seekedToRow = lastRow != null;
+            return seekedToRow;
         }
 
         /// <summary>
