@@ -162,8 +162,7 @@ namespace System.Data.SqlServerCe
         }
         /// <summary>
         /// Moves to a zero-based row by stepping with Read. A target behind the current position
-        /// restarts the query first. index equal to RecordCount is accepted, even though it is one
-        /// past the last row.
+        /// restarts the query first.
         /// </summary>
         internal bool MoveTo(int index)
         {
@@ -171,7 +170,7 @@ namespace System.Data.SqlServerCe
                 return false; 
             if(index < 0)
                 return false; 
-            if(index > RecordCount)
+            if(index >= RecordCount)
                 return false;
             // A forward-only reader cannot go back, so the query is re-run from the start.
             if(RecordIndex > index) ResetReader();

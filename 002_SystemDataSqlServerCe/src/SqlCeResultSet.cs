@@ -168,6 +168,7 @@ namespace System.Data.SqlServerCe {
 
 		public SqlCeUpdatableRecord CreateRecord ()
 		{
+			CheckUpdatablility ();
 			return CreateRecord (true);
 		}
 
@@ -177,8 +178,6 @@ namespace System.Data.SqlServerCe {
 		/// </summary>
 		SqlCeUpdatableRecord CreateRecord (bool newRecord)
 		{
-			CheckUpdatablility ();
-
 			// A reader closed by an earlier write is reopened so the current row can be read.
 			if (IsClosed)
 				ResetReader ();
@@ -203,13 +202,15 @@ namespace System.Data.SqlServerCe {
 		{
 			CheckUpdatablility ();
 
-			// The reader is closed before the write runs, and ResetReader reopens it afterwards so
-			// the change is visible.
+			// The current row's record is taken while the reader still sits on that row. The reader
+			// is closed before the write runs, and ResetReader reopens it afterwards so the change
+			// is visible.
+			SqlCeUpdatableRecord record = UpdatableRecord;
 			if (!IsClosed)
 				Close ();
 
 			SqlCeCommand cmd = commandBuilder.DeleteCommand;
-			FillParameters (cmd, UpdatableRecord);
+			FillParameters (cmd, record);
 			cmd.ExecuteNonQuery ();
 
 			// After a delete the position is not restored; the reader starts over.
@@ -228,37 +229,42 @@ namespace System.Data.SqlServerCe {
 		}
 
 		/// <summary>
-		/// insertOptions is not read; the reader is always reset after the insert.
+		/// With KeepCurrentPosition the result set returns to the row it was on after the insert;
+		/// otherwise it starts over.
 		/// </summary>
 		public void Insert (SqlCeUpdatableRecord record, DbInsertOptions insertOptions)
 		{
 			CheckUpdatablility ();
 
+			int index = RecordIndex;
 			if (!IsClosed)
 				Close ();
 
 			SqlCeCommand cmd = commandBuilder.InsertCommand;
 			FillParameters (cmd, record);
 			cmd.ExecuteNonQuery ();
-			// The staged record of the current row is reset, not the record passed in, so any
-			// edits staged on the current row are dropped.
-			UpdatableRecord.ResetValueState ();
+			// The staged record of the current row, if any, is reset, not the record passed in.
+			if (currentUpdatableRecord != null)
+				currentUpdatableRecord.ResetValueState ();
 
 			ResetReader ();
+			if ((insertOptions & DbInsertOptions.KeepCurrentPosition) != 0)
+				MoveTo (index);
 		}
 
 		public void Update ()
 		{
 			CheckUpdatablility ();
 
+			SqlCeUpdatableRecord record = UpdatableRecord;
 			if (!IsClosed)
 				Close ();
 
 
 			SqlCeCommand cmd = commandBuilder.UpdateCommand;
-			FillParameters (cmd, UpdatableRecord);
+			FillParameters (cmd, record);
 			cmd.ExecuteNonQuery ();
-			UpdatableRecord.ResetValueState ();
+			record.ResetValueState ();
 
 			// The index is saved before ResetReader so the cursor can return to the updated row,
 			// e.g. row 3 stays row 3 if the row count is unchanged.

@@ -416,10 +416,9 @@ namespace System.Data.SqlServerCe
         /// </summary>
         public object GetValue(int i)
         {
-            // GetValue and both indexers throw on a null field instead of returning DBNull; use
-            // IsDBNull first.
+            // GetValue and both indexers give DBNull for a null field, as a data record does.
             if (IsDBNull(i))
-                throw new SqlNullValueException();
+                return DBNull.Value;
             
             return values[i];
         }

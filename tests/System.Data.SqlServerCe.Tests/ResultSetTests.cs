@@ -1,0 +1,166 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data.SqlServerCe;
+using Xunit;
+
+namespace System.Data.SqlServerCe.Tests
+{
+	public class ResultSetTests
+	{
+		const string Keyed = "create table t (id int primary key, name nvarchar(10)); " +
+			"insert into t values (1, 'a'); insert into t values (2, 'b'); insert into t values (3, null)";
+		const string Keyless = "create table t (id int, name nvarchar(10)); " +
+			"insert into t values (1, 'a'); insert into t values (2, 'b'); insert into t values (3, null)";
+
+		static SqlCeResultSet Open (Database db, ResultSetOptions options)
+		{
+			return new SqlCeCommand ("select * from t order by id", db.Connection).ExecuteResultSet (options);
+		}
+
+		static string Table (Database db)
+		{
+			return (string) db.Scalar ("select group_concat(id || ' ' || ifnull(name, '-'), ';') from (select * from t order by id)");
+		}
+
+		[Fact]
+		public void ScrollsToTheRightRows ()
+		{
+			using (Database db = new Database (Keyed))
+			using (SqlCeResultSet rs = Open (db, ResultSetOptions.Scrollable)) {
+				Assert.True (rs.ReadLast ());
+				Assert.Equal (3, rs.GetInt32 (0));
+				Assert.True (rs.ReadPrevious ());
+				Assert.Equal (2, rs.GetInt32 (0));
+				Assert.True (rs.ReadFirst ());
+				Assert.Equal (1, rs.GetInt32 (0));
+				Assert.True (rs.ReadRelative (2));
+				Assert.Equal (3, rs.GetInt32 (0));
+				Assert.True (rs.ReadAbsolute (1));
+				Assert.Equal (2, rs.GetInt32 (0));
+				Assert.False (rs.ReadAbsolute (3));
+				Assert.False (rs.ReadAbsolute (-1));
+			}
+		}
+
+		[Fact]
+		public void ScrollingANonScrollableSetThrows ()
+		{
+			using (Database db = new Database (Keyed))
+			using (SqlCeResultSet rs = Open (db, ResultSetOptions.None)) {
+				Assert.Throws<InvalidOperationException> (() => rs.ReadFirst ());
+				Assert.Throws<InvalidOperationException> (() => rs.ReadLast ());
+				Assert.Throws<InvalidOperationException> (() => rs.ReadPrevious ());
+				Assert.Throws<InvalidOperationException> (() => rs.ReadRelative (1));
+				Assert.Throws<InvalidOperationException> (() => rs.ReadAbsolute (1));
+			}
+		}
+
+		[Theory]
+		[InlineData (Keyed)]
+		[InlineData (Keyless)]
+		public void UpdateWritesTheRowAndStaysOnIt (string setup)
+		{
+			using (Database db = new Database (setup))
+			using (SqlCeResultSet rs = Open (db, ResultSetOptions.Updatable | ResultSetOptions.Scrollable)) {
+				rs.Read ();
+				rs.Read ();
+				rs.SetString (1, "B");
+				Assert.Equal ("B", rs.GetString (1));
+				rs.Update ();
+				Assert.Equal (2, rs.GetInt32 (0));
+				Assert.Equal ("1 a;2 B;3 -", Table (db));
+				rs.Update ();
+				Assert.Equal ("1 a;2 B;3 -", Table (db));
+			}
+		}
+
+		[Theory]
+		[InlineData (Keyed)]
+		[InlineData (Keyless)]
+		public void InsertAddsTheRowAndKeepsThePosition (string setup)
+		{
+			using (Database db = new Database (setup))
+			using (SqlCeResultSet rs = Open (db, ResultSetOptions.Updatable | ResultSetOptions.Scrollable)) {
+				rs.Read ();
+				rs.Read ();
+				SqlCeUpdatableRecord record = rs.CreateRecord ();
+				record.SetInt32 (0, 4);
+				record.SetString (1, "d");
+				rs.Insert (record);
+				Assert.Equal (2, rs.GetInt32 (0));
+				Assert.Equal ("1 a;2 b;3 -;4 d", Table (db));
+			}
+		}
+
+		[Theory]
+		[InlineData (Keyed)]
+		[InlineData (Keyless)]
+		public void DeleteRemovesTheCurrentRow (string setup)
+		{
+			using (Database db = new Database (setup))
+			using (SqlCeResultSet rs = Open (db, ResultSetOptions.Updatable)) {
+				rs.Read ();
+				rs.Read ();
+				rs.Delete ();
+				Assert.Equal ("1 a;3 -", Table (db));
+			}
+		}
+
+		[Fact]
+		public void WritesToANonUpdatableSetThrow ()
+		{
+			using (Database db = new Database (Keyed))
+			using (SqlCeResultSet rs = Open (db, ResultSetOptions.Scrollable)) {
+				rs.Read ();
+				Assert.Throws<SqlCeException> (() => rs.CreateRecord ());
+				Assert.Throws<SqlCeException> (() => rs.Update ());
+				Assert.Throws<SqlCeException> (() => rs.Delete ());
+				Assert.Throws<SqlCeException> (() => rs.Insert (null));
+				Assert.Equal ("1 a;2 b;3 -", Table (db));
+			}
+		}
+
+		static string Rows (IEnumerable rows)
+		{
+			List<string> values = new List<string> ();
+			foreach (SqlCeUpdatableRecord record in rows) {
+				Assert.False (record.Updatable);
+				values.Add (record [0] + " " + (record ["name"] == DBNull.Value ? "-" : record.GetValue (1)));
+			}
+			return String.Join (";", values);
+		}
+
+		[Fact]
+		public void EnumeratesAndBindsTheRowsOfAReadOnlySet ()
+		{
+			using (Database db = new Database (Keyed))
+			using (SqlCeResultSet rs = Open (db, ResultSetOptions.Scrollable)) {
+				Assert.Equal ("1 a;2 b;3 -", Rows (rs));
+				ResultSetView view = rs.ResultSetView;
+				Assert.Equal (3, view.Count);
+				Assert.Equal ("2 b", Rows (new [] { view [1] }));
+				Assert.Equal ("1 a;2 b;3 -", Rows (view));
+				Assert.Equal ("1 a;2 b;3 -", Rows (((IListSource) rs).GetList ()));
+				Assert.Throws<NotSupportedException> (() => view.Add (null));
+				Assert.Throws<NotSupportedException> (() => view.RemoveAt (0));
+			}
+		}
+
+		[Fact]
+		public void MetaDataAndOptionsAreReported ()
+		{
+			using (Database db = new Database (Keyed))
+			using (SqlCeResultSet rs = Open (db, ResultSetOptions.Updatable | ResultSetOptions.Sensitive)) {
+				Assert.Equal ("name", rs.GetSqlMetaData (1).Name);
+				Assert.Equal (SqlDbType.NVarChar, rs.GetSqlMetaData (1).SqlDbType);
+				Assert.Equal (SqlDbType.Int, rs.GetSqlMetaData (0).SqlDbType);
+				Assert.Throws<IndexOutOfRangeException> (() => rs.GetSqlMetaData (2));
+				Assert.True (rs.Updatable);
+				Assert.False (rs.Scrollable);
+				Assert.Equal (ResultSetSensitivity.Sensitive, rs.Sensitivity);
+			}
+		}
+	}
+}
