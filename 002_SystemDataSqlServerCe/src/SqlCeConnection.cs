@@ -63,7 +63,7 @@ namespace System.Data.SqlServerCe
 
 		#region Methods
 
-		static string GetInternalConnectionString (string connectionString)
+		internal static string GetInternalConnectionString (string connectionString)
 		{
 			return String.Format ("Data Source={0}", new SqlCeConnectionStringParser (connectionString).DataSource);
 		}

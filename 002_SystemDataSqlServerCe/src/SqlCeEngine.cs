@@ -1,12 +1,14 @@
 using System;
+using System.Data.Common;
 using System.IO;
 
 using RedFiveLabs.SQLite;
 
 namespace System.Data.SqlServerCe {
 	/// <summary>
-	/// Creates database files through SQLite; the maintenance methods below do nothing and Verify
-	/// always reports success.
+	/// Creates and maintains database files through SQLite: Compact, Shrink, Repair and Upgrade
+	/// rebuild the database (VACUUM), in place or into the file of a destination connection
+	/// string, and Verify runs SQLite's integrity check.
 	/// </summary>
 	public sealed class SqlCeEngine : IDisposable
 	{
@@ -36,27 +38,60 @@ namespace System.Data.SqlServerCe {
 
 		public void Compact (string connectionString)
 		{			
+			Execute ("vacuum", connectionString);
 		}
 
 		public void Repair (string connectionString, RepairOption option)
 		{
+			Execute ("vacuum", connectionString);
 		}
 
 		public void Shrink ()
 		{
+			Execute ("vacuum", null);
 		}
 
 		public void Upgrade ()
 		{
+			Execute ("vacuum", null);
 		}
 
 		public void Upgrade (string connectionString)
 		{
+			Execute ("vacuum", connectionString);
 		}
 
 		public bool Verify ()
 		{
-			return true;
+			try {
+				return "ok".Equals (Execute ("pragma integrity_check", null));
+			} catch (SqlCeException) {
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Runs sql on the database of LocalConnectionString and gives its first value. With a
+		/// destination, the result is written INTO the destination's Data Source instead.
+		/// </summary>
+		object Execute (string sql, string destination)
+		{
+			SqliteConnection connection = new SqliteConnection (SqlCeConnection.GetInternalConnectionString (connectionString));
+			try {
+				connection.Open ();
+				SqliteCommand command = new SqliteCommand ();
+				command.Connection = connection;
+				command.CommandText = sql;
+				if (!String.IsNullOrEmpty (destination)) {
+					command.CommandText += " into @file";
+					command.Parameters.Add (new SqliteParameter ("@file", new SqlCeConnectionStringParser (destination).DataSource));
+				}
+				return command.ExecuteScalar ();
+			} catch (DbException e) {
+				throw new SqlCeException (e.Message, e);
+			} finally {
+				connection.Close ();
+			}
 		}
 		
 		public string LocalConnectionString
