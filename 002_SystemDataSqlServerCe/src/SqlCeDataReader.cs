@@ -59,41 +59,40 @@ namespace System.Data.SqlServerCe
             }
 
             // This first reader is closed straight away by Initialize, which counts rows and then
-            // re-executes the command.
-            reader = command.InternalCommand.ExecuteReader(behavior);
+            // re-executes the command. It runs with the behavior Initialize stores, as they do.
+            reader = command.InternalCommand.ExecuteReader(CommandBehavior.Default);
 
             Initialize(command, behavior);
         }
 
         /// <summary>
-        /// Runs the command once purely to count the rows in the current result set. The reader is
-        /// left closed, and recordIndex stays at -1.
+        /// Runs the command once purely to count the rows in the current result set, inside the
+        /// range if one is set. The reader is left closed, and recordIndex stays at -1.
         /// </summary>
-        void GetRecordCount()
+        internal void GetRecordCount()
         {
-            if (!IsClosed)
-                Close();
-            recordIndex = -1;
+            // ResetReader skips forward to the same result set the caller had reached with
+            // NextResult, so the count and the position refer to it.
+            ResetReader();
             recordCount = 0;
-            reader = command.InternalCommand.ExecuteReader(behavior);
-            // Skips forward to the same result set the caller had reached with NextResult, so the
-            // count and the position refer to it.
-            MoveToResultSet();
-            while (reader.Read())
+            while (Read())
             {
                 ++recordCount;
             }
             reader.Close();
+            recordIndex = -1;
         }
 
         /// <summary>
         /// Re-executes the command and positions before the first row of the current result set.
-        /// This is the only way to move backwards.
+        /// This is the only way to move backwards; a row saved by Seek is forgotten.
         /// </summary>
         internal void ResetReader()
         {
             if (!IsClosed)
                 Close();
+            lastRow = null;
+            seekedToRow = false;
             reader = command.InternalCommand.ExecuteReader(behavior);
             MoveToResultSet();
             recordIndex = -1;
@@ -337,7 +336,7 @@ namespace System.Data.SqlServerCe
         {
             if (lastRow != null)
             {
-                char[] data = (char[])lastRow[i];
+                char[] data = ((string)lastRow[i]).ToCharArray();
                 int copiedLength = Math.Min(length, buffer.Length - bufferIndex);
                 Array.Copy(data, (int)dataIndex, buffer, bufferIndex, copiedLength);
                 return copiedLength;
@@ -522,6 +521,7 @@ namespace System.Data.SqlServerCe
                 {
                     //We need to reset back to our previous row.
                     lastRow = null;
+                    recordIndex++;
                     return !IsClosed;
                 }
                 else if (seekedToRow)
@@ -600,13 +600,14 @@ namespace System.Data.SqlServerCe
                         }
                         //So this row is ok :D
                         if (isValid)
+                        {
+                            recordIndex++;
                             return true;
+                        }
                     }
                     reader.Close();
                     return false;
                 }
-                // Only this plain path advances recordIndex. Range-filtered reads leave it
-                // unchanged.
                 recordIndex++;
                 return reader.Read();
             }
@@ -619,9 +620,9 @@ namespace System.Data.SqlServerCe
         #endregion
 
         /// <summary>
-        /// Scans forward from the current position for the first row that meets the seek option on
-        /// the index columns, still bounded by the range end. Before-style options keep the prior
-        /// row in lastRow, so the next Read can show it.
+        /// Re-runs the query and scans from the first row for the first row that meets the seek
+        /// option on the index columns, still bounded by the range end. Before-style options keep
+        /// the prior row in lastRow, so the next Read can show it.
         /// </summary>
         public bool Seek(DbSeekOptions options, params object[] index)
         {
@@ -630,10 +631,12 @@ namespace System.Data.SqlServerCe
                                                     "TableDirect.");
             //Get the first column of our index.
             List<string> indexColumns = GetColumnNameFromIndex();
+            ResetReader();
 
             //Get first valid row inside range.
             while (reader.Read())
             {
+                recordIndex++;
                 bool isValid = true;
                 //Get the different columns and see what's up.
                 for (int i = 0; i < indexColumns.Count; i++)
@@ -729,7 +732,10 @@ namespace System.Data.SqlServerCe
                 if (lastRow == null && (options & (DbSeekOptions.Before | DbSeekOptions.LastEqual)) != 0)
                     return false;
 
-                // Tells the next Read to report this row without advancing past it.
+                // Tells the next Read to report this row without advancing past it. A saved row
+                // stands one place before the live one.
+                if (lastRow != null)
+                    recordIndex--;
                 seekedToRow = true;
                 return true;
             }

@@ -213,7 +213,9 @@ namespace System.Data.SqlServerCe {
 			FillParameters (cmd, record);
 			cmd.ExecuteNonQuery ();
 
-			// After a delete the position is not restored; the reader starts over.
+			// After a delete the rows are counted again and the position is not restored; the
+			// reader starts over.
+			GetRecordCount ();
 			ResetReader ();
 		}
 
@@ -247,6 +249,7 @@ namespace System.Data.SqlServerCe {
 			if (currentUpdatableRecord != null)
 				currentUpdatableRecord.ResetValueState ();
 
+			GetRecordCount ();
 			ResetReader ();
 			if ((insertOptions & DbInsertOptions.KeepCurrentPosition) != 0)
 				MoveTo (index);

@@ -250,9 +250,9 @@ namespace System.Data.SqlServerCe
             if (IsDBNull(i))
                 throw new SqlNullValueException();
 
-            // The stored value must be a char[]; a string value fails this cast. Unlike GetBytes,
-            // a null buffer is not treated as a length query here.
-            char[] tempArray = (char[])values[i];
+            // The stored value is text, as SetChars stores it, or a char[]. Unlike GetBytes, a
+            // null buffer is not treated as a length query here.
+            char[] tempArray = values[i] as char[] ?? ((string)values[i]).ToCharArray();
             int numCopy = Math.Min(length, buffer.Length - bufferoffset);
 
             Array.Copy(tempArray, (int)fieldoffset, buffer, bufferoffset, numCopy);
@@ -672,13 +672,13 @@ namespace System.Data.SqlServerCe
         /// </summary>
         public void SetChars(int ordinal, long dataIndex, char[] buffer, int bufferIndex, int length)
         {
-            // As in SetBytes, the result is a fresh char[] padded with '\0' up to dataIndex, and
-            // it replaces the whole field.
+            // As in SetBytes, the result is fresh text padded with '\0' up to dataIndex, and it
+            // replaces the whole field.
             char[] tempArray = new char[length + dataIndex];
 
             Array.Copy(buffer, bufferIndex, tempArray, dataIndex, length);
 
-            SetValue(ordinal, tempArray);
+            SetValue(ordinal, new string(tempArray));
         }
 
         /// <summary>

@@ -98,5 +98,17 @@ namespace System.Data.SqlServerCe.Tests
 				Assert.Equal (new object [] { 7, 8, "seven" }, values);
 			}
 		}
+
+		[Fact]
+		public void ACommandBehaviorStillReadsEveryRow ()
+		{
+			using (Database db = Filled ())
+			using (SqlCeDataReader r = new SqlCeCommand ("select i from v order by i", db.Connection).ExecuteReader (CommandBehavior.CloseConnection)) {
+				List<object> values = new List<object> ();
+				while (r.Read ())
+					values.Add (r.GetValue (0));
+				Assert.Equal (new object [] { 7, 8 }, values);
+			}
+		}
 	}
 }

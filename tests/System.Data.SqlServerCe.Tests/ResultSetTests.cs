@@ -162,5 +162,53 @@ namespace System.Data.SqlServerCe.Tests
 				Assert.Equal (ResultSetSensitivity.Sensitive, rs.Sensitivity);
 			}
 		}
+
+		const string Pets = "create table pet (id int primary key, name nvarchar(10)); insert into pet values (2, 'dog'); " +
+			"insert into pet values (3, 'emu'); insert into pet values (4, 'gnu'); insert into pet values (5, 'fox')";
+
+		static SqlCeResultSet OpenPets (Database db)
+		{
+			return new SqlCeCommand ("select id, name from pet order by id", db.Connection)
+				.ExecuteResultSet (ResultSetOptions.Updatable | ResultSetOptions.Scrollable);
+		}
+
+		[Fact]
+		public void TheRowsAreCountedAgainAfterDeleteAndInsert ()
+		{
+			using (Database db = new Database (Pets))
+			using (SqlCeResultSet rs = OpenPets (db)) {
+				rs.ReadLast ();
+				rs.Delete ();
+				Assert.Equal (3, rs.ResultSetView.Count);
+				Assert.True (rs.ReadLast ());
+				Assert.Equal (4, rs.GetInt32 (0));
+				foreach (var pet in new [] { (8, "owl"), (9, "pig") }) {
+					SqlCeUpdatableRecord record = rs.CreateRecord ();
+					record.SetInt32 (0, pet.Item1);
+					record.SetString (1, pet.Item2);
+					rs.Insert (record);
+				}
+				Assert.Equal (5, rs.ResultSetView.Count);
+				Assert.True (rs.ReadLast ());
+				Assert.Equal (9, rs.GetInt32 (0));
+			}
+		}
+
+		[Fact]
+		public void SetCharsWritesText ()
+		{
+			using (Database db = new Database (Pets)) {
+				using (SqlCeResultSet rs = OpenPets (db)) {
+					rs.ReadAbsolute (3);
+					rs.SetChars (1, 0, "yak".ToCharArray (), 0, 3);
+					Assert.Equal ("yak", rs.GetString (1));
+					char [] buffer = new char [3];
+					Assert.Equal (3, rs.GetChars (1, 0, buffer, 0, 3));
+					Assert.Equal ("yak", new string (buffer));
+					rs.Update ();
+				}
+				Assert.Equal ("yak", db.Scalar ("select name from pet where id = 5"));
+			}
+		}
 	}
 }

@@ -133,5 +133,105 @@ namespace System.Data.SqlServerCe.Tests
 			using (SqlCeDataReader reader = new SqlCeCommand ("select * from t", db.Connection).ExecuteReader ())
 				Assert.Throws<InvalidOperationException> (() => reader.Seek (DbSeekOptions.FirstEqual, 20));
 		}
+
+		// In index order on k: 5 a, 15 b, 15 c, 25 d, 35 e; inserted as e, a, d, b, c.
+		const string Shelf = "create table shelf (id int primary key, k int, name nvarchar(10)); create index ix_k on shelf (k); " +
+			"insert into shelf values (1, 35, 'e'); insert into shelf values (2, 5, 'a'); insert into shelf values (3, 25, 'd'); " +
+			"insert into shelf values (4, 15, 'b'); insert into shelf values (5, 15, 'c')";
+
+		static SqlCeCommand ShelfByK (Database db)
+		{
+			SqlCeCommand command = new SqlCeCommand ("shelf", db.Connection);
+			command.CommandType = CommandType.TableDirect;
+			command.IndexName = "ix_k";
+			return command;
+		}
+
+		[Fact]
+		public void EachSeekFindsItsKeyWhereverTheReaderStands ()
+		{
+			using (Database db = new Database (Shelf))
+			using (SqlCeDataReader reader = ShelfByK (db).ExecuteReader ()) {
+				List<string> names = new List<string> ();
+				foreach (var seek in new [] { (DbSeekOptions.FirstEqual, 25), (DbSeekOptions.FirstEqual, 5),
+						(DbSeekOptions.Before, 25), (DbSeekOptions.FirstEqual, 35), (DbSeekOptions.After, 5) }) {
+					Assert.True (reader.Seek (seek.Item1, seek.Item2));
+					Assert.True (reader.Read ());
+					names.Add (reader.GetString (2));
+				}
+				Assert.Equal ("d a c e b", String.Join (" ", names));
+			}
+		}
+
+		[Fact]
+		public void GetCharsReadsTheSavedRow ()
+		{
+			using (Database db = new Database (Shelf))
+			using (SqlCeDataReader reader = ShelfByK (db).ExecuteReader ()) {
+				reader.Seek (DbSeekOptions.Before, 25);
+				reader.Read ();
+				char [] buffer = new char [1];
+				Assert.Equal (1, reader.GetChars (2, 0, buffer, 0, 1));
+				Assert.Equal ('c', buffer [0]);
+			}
+		}
+
+		[Fact]
+		public void UpdatingARangedSetKeepsItsPlace ()
+		{
+			using (Database db = new Database (Shelf)) {
+				SqlCeCommand command = ShelfByK (db);
+				command.SetRange (DbRangeOptions.Default, new object [] { 15 }, new object [] { 25 });
+				using (SqlCeResultSet rs = command.ExecuteResultSet (ResultSetOptions.Updatable)) {
+					List<string> names = new List<string> ();
+					while (rs.Read ()) {
+						names.Add (rs.GetString (2));
+						if (rs.GetString (2) == "c") {
+							rs.SetString (2, "C");
+							rs.Update ();
+						}
+					}
+					Assert.Equal ("b c d", String.Join (" ", names));
+				}
+				Assert.Equal ("C", db.Scalar ("select name from shelf where id = 5"));
+			}
+		}
+
+		[Fact]
+		public void ARangedSetScrollsAndCountsTheRowsInsideTheRange ()
+		{
+			using (Database db = new Database (Shelf)) {
+				SqlCeCommand command = ShelfByK (db);
+				command.SetRange (DbRangeOptions.Default, new object [] { 15 }, new object [] { 25 });
+				using (SqlCeResultSet rs = command.ExecuteResultSet (ResultSetOptions.Scrollable)) {
+					Assert.True (rs.ReadFirst ());
+					Assert.Equal ("b", rs.GetString (2));
+					Assert.True (rs.ReadLast ());
+					Assert.Equal ("d", rs.GetString (2));
+					Assert.Equal (3, rs.ResultSetView.Count);
+				}
+			}
+		}
+
+		[Fact]
+		public void ASoughtRowKeepsItsPlace ()
+		{
+			using (Database db = new Database (Shelf))
+			using (SqlCeResultSet rs = ShelfByK (db).ExecuteResultSet (ResultSetOptions.Updatable | ResultSetOptions.Scrollable)) {
+				rs.Seek (DbSeekOptions.FirstEqual, 25);
+				rs.Read ();
+				rs.SetString (2, "D");
+				rs.Update ();
+				Assert.Equal ("D", rs.GetString (2));
+				Assert.Equal ("D", db.Scalar ("select name from shelf where id = 3"));
+				Assert.True (rs.Read ());
+				Assert.Equal ("e", rs.GetString (2));
+				rs.Seek (DbSeekOptions.LastEqual, 15);
+				rs.Read ();
+				Assert.Equal ("c", rs.GetString (2));
+				Assert.True (rs.ReadPrevious ());
+				Assert.Equal ("b", rs.GetString (2));
+			}
+		}
 	}
 }
