@@ -67,7 +67,8 @@ namespace System.Data.SqlServerCe
 
         /// <summary>
         /// Runs the command once purely to count the rows in the current result set, inside the
-        /// range if one is set. The reader is left closed, and recordIndex stays at -1.
+        /// range if one is set. Counting consumes a whole pass, so the reader is then reset before
+        /// the first row.
         /// </summary>
         internal void GetRecordCount()
         {
@@ -79,8 +80,7 @@ namespace System.Data.SqlServerCe
             {
                 ++recordCount;
             }
-            reader.Close();
-            recordIndex = -1;
+            ResetReader();
         }
 
         /// <summary>
@@ -184,10 +184,8 @@ namespace System.Data.SqlServerCe
             // uses it.
             this.behavior = CommandBehavior.Default;
             columnNameLookup = new OrdinalNameLookup(this);
-            // Counting consumes a whole pass over the result. ResetReader must therefore follow,
-            // so the caller starts again before the first row.
+            // Counting leaves the reader reset, so the caller starts again before the first row.
             GetRecordCount();
-            ResetReader();
         }
 
         ~SqlCeDataReader()

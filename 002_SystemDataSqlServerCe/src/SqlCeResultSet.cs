@@ -216,7 +216,6 @@ namespace System.Data.SqlServerCe {
 			// After a delete the rows are counted again and the position is not restored; the
 			// reader starts over.
 			GetRecordCount ();
-			ResetReader ();
 		}
 
 		void CheckUpdatablility ()
@@ -250,7 +249,6 @@ namespace System.Data.SqlServerCe {
 				currentUpdatableRecord.ResetValueState ();
 
 			GetRecordCount ();
-			ResetReader ();
 			if ((insertOptions & DbInsertOptions.KeepCurrentPosition) != 0)
 				MoveTo (index);
 		}
