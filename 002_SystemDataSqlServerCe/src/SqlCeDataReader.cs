@@ -312,9 +312,10 @@ namespace System.Data.SqlServerCe
                 // relies on this to size its array.
                 if (buffer == null)
                     return data.Length;
-                // At most the buffer's remaining space is copied. fieldOffset is cast to int, so
-                // offsets beyond int range cannot be used on the saved row.
-                int copiedLength = Math.Min(length, buffer.Length - bufferOffset);
+                // At most the buffer's remaining space and the field's remaining data are copied.
+                // fieldOffset is cast to int, so offsets beyond int range cannot be used on the
+                // saved row.
+                int copiedLength = Math.Min(Math.Min(length, buffer.Length - bufferOffset), data.Length - (int)fieldOffset);
                 Array.Copy(data, (int)fieldOffset, buffer, bufferOffset, copiedLength);
                 return copiedLength;
             }
@@ -335,7 +336,9 @@ namespace System.Data.SqlServerCe
             if (lastRow != null)
             {
                 char[] data = ((string)lastRow[i]).ToCharArray();
-                int copiedLength = Math.Min(length, buffer.Length - bufferIndex);
+                if (buffer == null)
+                    return data.Length;
+                int copiedLength = Math.Min(Math.Min(length, buffer.Length - bufferIndex), data.Length - (int)dataIndex);
                 Array.Copy(data, (int)dataIndex, buffer, bufferIndex, copiedLength);
                 return copiedLength;
             }

@@ -162,7 +162,7 @@ namespace System.Data.SqlServerCe {
 		{
 			if (currentUpdatableRecord == null)
 				return false;
-			return currentUpdatableRecord.IsSetAsDefault (ordinal);
+			return currentUpdatableRecord.IsValueChanged (ordinal);
 		}
 		#endregion
 
@@ -230,27 +230,29 @@ namespace System.Data.SqlServerCe {
 		}
 
 		/// <summary>
-		/// With KeepCurrentPosition the result set returns to the row it was on after the insert;
-		/// otherwise it starts over.
+		/// With KeepCurrentPosition the result set returns to the row it was on after the insert,
+		/// with the edits staged on it still pending; otherwise it starts over.
 		/// </summary>
 		public void Insert (SqlCeUpdatableRecord record, DbInsertOptions insertOptions)
 		{
 			CheckUpdatablility ();
 
 			int index = RecordIndex;
+			SqlCeUpdatableRecord staged = currentUpdatableRecord;
 			if (!IsClosed)
 				Close ();
 
 			SqlCeCommand cmd = commandBuilder.InsertCommand;
 			FillParameters (cmd, record);
 			cmd.ExecuteNonQuery ();
-			// The staged record of the current row, if any, is reset, not the record passed in.
-			if (currentUpdatableRecord != null)
-				currentUpdatableRecord.ResetValueState ();
+			// The record passed in is reset, not the staged record of the current row.
+			record.ResetValueState ();
 
 			GetRecordCount ();
-			if ((insertOptions & DbInsertOptions.KeepCurrentPosition) != 0)
+			if ((insertOptions & DbInsertOptions.KeepCurrentPosition) != 0) {
 				MoveTo (index);
+				currentUpdatableRecord = staged;
+			}
 		}
 
 		public void Update ()

@@ -93,12 +93,13 @@ namespace System.Data.SqlServerCe {
 					values.Append (", ");
 				
 				string columnName = row ["BaseColumnName"].ToString ();
-				string fieldName = String.Format ("@{0}", columnName);
+				// Parameters are named after the result column, which differs from the base column
+				// when the select gives it an alias.
+				string fieldName = String.Format ("@{0}", row ["ColumnName"]);
 				command.Append (columnName);
 				values.Append (fieldName);
 
-				SqlMetaData md = GetMetaData (columnName);
-				// A base column name with no matching result column leaves md null here.
+				SqlMetaData md = GetMetaData (row ["ColumnName"].ToString ());
 				insert.Parameters.Add (fieldName, md.SqlDbType);
 			}
 
@@ -115,27 +116,27 @@ namespace System.Data.SqlServerCe {
 			string tableName = null;
 			foreach (DataRow row in schemaInfos.Rows) {
 				string columnName = row ["BaseColumnName"].ToString ();
-				string fieldName = String.Format ("@{0}", columnName);
+				string fieldName = String.Format ("@{0}", row ["ColumnName"]);
 				if (tableName == null)
 					tableName = row ["BaseTableName"].ToString ();
 				if (row ["BaseTableName"].ToString () != tableName)
 					throw new SqlCeException ("SqlCeResultSet only supports single table selection.");
 
-				// Key columns go to the where clause and the other columns to the set list, so a
-				// table whose columns are all keys ends up with an empty set list.
+				SqlMetaData md = GetMetaData (row ["ColumnName"].ToString ());
+				// Every column goes to the set list, and key columns also to the where clause, which
+				// finds the row by its original key through @Old_ parameters.
 				if ((bool)row ["IsKey"]) {
 					if (where.Length > 0)
 						where.Append (" and ");
-					where.AppendFormat (CultureInfo.InvariantCulture, "{0} = {1}", columnName, fieldName);
-				} else {
-					if (command.Length == 0)
-						command.AppendFormat (CultureInfo.InvariantCulture, "update {0} set ", tableName);
-					else
-						command.Append (", ");
-					command.AppendFormat (CultureInfo.InvariantCulture, "{0} = {1}", columnName, fieldName);
+					where.AppendFormat (CultureInfo.InvariantCulture, "{0} = @Old_{1}", columnName, row ["ColumnName"]);
+					update.Parameters.Add (String.Format ("@Old_{0}", row ["ColumnName"]), md.SqlDbType);
 				}
+				if (command.Length == 0)
+					command.AppendFormat (CultureInfo.InvariantCulture, "update {0} set ", tableName);
+				else
+					command.Append (", ");
+				command.AppendFormat (CultureInfo.InvariantCulture, "{0} = {1}", columnName, fieldName);
 
-				SqlMetaData md = GetMetaData (columnName);
 				update.Parameters.Add (fieldName, md.SqlDbType);
 			}
 			// With no key columns, rows are matched on the original value of every column through
@@ -153,10 +154,11 @@ namespace System.Data.SqlServerCe {
 					where.Append (" and ");
 				index++;
 				string columnName = row ["BaseColumnName"].ToString ();
-				string fieldName = String.Format ("@Old_{0}", columnName);
-				where.AppendFormat (CultureInfo.InvariantCulture, "{0} = {1}", columnName, fieldName);
+				string fieldName = String.Format ("@Old_{0}", row ["ColumnName"]);
+				// "is" also matches a null original value.
+				where.AppendFormat (CultureInfo.InvariantCulture, "{0} is {1}", columnName, fieldName);
 
-				SqlMetaData md = GetMetaData (columnName);
+				SqlMetaData md = GetMetaData (row ["ColumnName"].ToString ());
 				command.Parameters.Add (fieldName, md.SqlDbType);
 			}
 		}
@@ -171,7 +173,8 @@ namespace System.Data.SqlServerCe {
 			int index = 0;
 			foreach (DataRow row in schemaInfos.Rows) {
 				string columnName = row ["BaseColumnName"].ToString ();
-				string fieldName = String.Format ("@{0}", columnName);
+				// The row is found by its original key, as in the update.
+				string fieldName = String.Format ("@Old_{0}", row ["ColumnName"]);
 				if (tableName == null)
 					tableName = row ["BaseTableName"].ToString ();
 				if (row ["BaseTableName"].ToString () != tableName)
@@ -188,7 +191,7 @@ namespace System.Data.SqlServerCe {
 					where.AppendFormat (CultureInfo.InvariantCulture, "{0} = {1}", columnName, fieldName);
 					index++;
 
-					SqlMetaData md = GetMetaData (columnName);
+					SqlMetaData md = GetMetaData (row ["ColumnName"].ToString ());
 					delete.Parameters.Add (fieldName, md.SqlDbType);
 				}
 			}

@@ -50,5 +50,15 @@ namespace System.Data.SqlServerCe
 			}
 
 		}
+
+		/// <summary>
+		/// Disposing a transaction that was neither committed nor rolled back rolls it back.
+		/// </summary>
+		protected override void Dispose (bool disposing)
+		{
+			if (disposing)
+				transaction.Dispose ();
+			base.Dispose (disposing);
+		}
 	}
 }

@@ -28,6 +28,11 @@ namespace System.Data.SqlServerCe
         private bool[] valuesChanged;
 
         /// <summary>
+        /// Determines which values have been set to their default.
+        /// </summary>
+        private bool[] valuesDefault;
+
+        /// <summary>
         /// Stores the cached data for getting the value from the database.
         /// </summary>
         private SqlMetaData[] metaData;
@@ -70,10 +75,11 @@ namespace System.Data.SqlServerCe
             this.updatable = updatable;
             this.metaData = metaData;
 
-            // The values, valuesChanged and oldValues arrays all have exactly fieldCount slots, so
-            // one ordinal indexes all three in step.
+            // The values, valuesChanged, valuesDefault and oldValues arrays all have exactly
+            // fieldCount slots, so one ordinal indexes all four in step.
             values = new object[fieldCount];
             valuesChanged = new bool[fieldCount];
+            valuesDefault = new bool[fieldCount];
             this.rowIndex = rowIndex;
 
             // Old values start as null for every field until ResetValueState copies the current
@@ -100,6 +106,7 @@ namespace System.Data.SqlServerCe
             for (int i = 0; i < valuesChanged.Length; i++)
             {
                 valuesChanged[i] = false;
+                valuesDefault[i] = false;
                 oldValues[i] = values[i];
             }           
         }
@@ -119,6 +126,14 @@ namespace System.Data.SqlServerCe
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Used to determine if a field has been set since the last reset.
+        /// </summary>
+        internal bool IsValueChanged(int ordinal)
+        {
+            return valuesChanged[ordinal];
         }
 
         /// <summary>
@@ -143,9 +158,8 @@ namespace System.Data.SqlServerCe
         /// <returns>true if the <paramref name="ordinal"/> column is set to its default value; otherwise false.</returns>
         public bool IsSetAsDefault(int ordinal)
         {
-            // This reads the same flag that SetValue sets, so any explicit assignment reports
-            // true; SetDefault never sets this flag.
-            return valuesChanged[ordinal];
+            // SetDefault sets this flag and any later assignment clears it.
+            return valuesDefault[ordinal];
         }
 
         #region IDataRecord Members
@@ -220,12 +234,11 @@ namespace System.Data.SqlServerCe
             if (buffer == null)
                 return tempArray.Length;
 
-            // The copy is capped by the room left in the buffer. For example, length 10 into a
-            // 6-byte buffer at bufferoffset 2 copies 4 bytes.
-            int numCopy = Math.Min(length, buffer.Length - bufferoffset);
+            // The copy is capped by the room left in the buffer and by the data left in the field.
+            // For example, length 10 into a 6-byte buffer at bufferoffset 2 copies 4 bytes.
+            int numCopy = Math.Min(Math.Min(length, buffer.Length - bufferoffset), tempArray.Length - (int)fieldOffset);
 
-            // The field offset is narrowed to int, and Array.Copy throws if fieldOffset plus
-            // numCopy runs past the end of the stored array.
+            // The field offset is narrowed to int.
             Array.Copy(tempArray, (int)fieldOffset, buffer, bufferoffset, numCopy);
 
             return numCopy;
@@ -250,10 +263,12 @@ namespace System.Data.SqlServerCe
             if (IsDBNull(i))
                 throw new SqlNullValueException();
 
-            // The stored value is text, as SetChars stores it, or a char[]. Unlike GetBytes, a
-            // null buffer is not treated as a length query here.
+            // The stored value is text, as SetChars stores it, or a char[]. As in GetBytes, a
+            // null buffer asks for the length only.
             char[] tempArray = values[i] as char[] ?? ((string)values[i]).ToCharArray();
-            int numCopy = Math.Min(length, buffer.Length - bufferoffset);
+            if (buffer == null)
+                return tempArray.Length;
+            int numCopy = Math.Min(Math.Min(length, buffer.Length - bufferoffset), tempArray.Length - (int)fieldoffset);
 
             Array.Copy(tempArray, (int)fieldoffset, buffer, bufferoffset, numCopy);
 
@@ -273,12 +288,8 @@ namespace System.Data.SqlServerCe
         /// </summary>
         public string GetDataTypeName(int i)
         {
-            if (IsDBNull(i))
-                throw new SqlNullValueException();
-
-            // The name comes from the runtime type of the stored value, such as "Int32", not from
-            // the column metadata.
-            return values[i].GetType().Name;
+            // The name comes from the column metadata, such as "Int", not from the stored value.
+            return metaData[i].SqlDbType.ToString();
         }
 
         /// <summary>
@@ -319,12 +330,8 @@ namespace System.Data.SqlServerCe
         /// </summary>
         public Type GetFieldType(int i)
         {
-            if (IsDBNull(i))
-                throw new SqlNullValueException();
-
-            // The type comes from the stored value, so it can change after SetValue stores an
-            // object of another type.
-            return values[i].GetType();
+            // The type comes from the column metadata, so it holds for a null field too.
+            return SqlDbTypeMapper.GetType(metaData[i].SqlDbType);
         }
 
         /// <summary>
@@ -433,7 +440,7 @@ namespace System.Data.SqlServerCe
             int numCopied = Math.Min(values.Length, fieldCount);
 
             for (int i = 0; i < numCopied; i++)
-                values[i] = this.values[i];
+                values[i] = GetValue(i);
 
             return numCopied;
         }
@@ -443,8 +450,7 @@ namespace System.Data.SqlServerCe
         /// </summary>
         public bool IsDBNull(int i)
         {
-            // A plain C# null is not treated as a database null here, so the getters would get
-            // past the null check and then fail on the value itself.
+            // A plain C# null counts as a database null, as DBNull and a null SqlType do.
             object val = values[i];
 
             INullable tempValue = val as INullable;
@@ -454,7 +460,7 @@ namespace System.Data.SqlServerCe
                     return true;
             }
 
-            if (val == DBNull.Value)
+            if (val == null || val == DBNull.Value)
                 return true;
 
             return false;
@@ -702,9 +708,9 @@ namespace System.Data.SqlServerCe
         /// </summary>
         public void SetDefault(int ordinal)
         {
-            // This writes the array directly and skips SetValue, so valuesChanged is left as it
-            // was.
-            values[ordinal] = DBNull.Value;
+            // The field is written as null and marked as changed and as set to its default.
+            SetValue(ordinal, DBNull.Value);
+            valuesDefault[ordinal] = true;
         }
 
         /// <summary>
@@ -884,6 +890,7 @@ namespace System.Data.SqlServerCe
             // object is accepted.
             this.values[ordinal] = value;
             this.valuesChanged[ordinal] = true;
+            this.valuesDefault[ordinal] = false;
         }
 
         /// <summary>

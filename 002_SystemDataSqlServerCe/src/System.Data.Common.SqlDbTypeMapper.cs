@@ -15,23 +15,20 @@ namespace System.Data.SqlServerCe {
             // NVarChar and GetDbType gives String.
             types.Add (new SqlDbTypeMapper (typeof (string), DbType.String, SqlDbType.NVarChar));
             types.Add (new SqlDbTypeMapper (typeof (string), DbType.AnsiString, SqlDbType.VarChar));
-            // This int entry comes before the Int32 row, so GetDbType(typeof(int)) returns
-            // AnsiStringFixedLength. SqlDbType.Int still maps back to int.
-            types.Add (new SqlDbTypeMapper (typeof (int), DbType.AnsiStringFixedLength, SqlDbType.Int));
+            types.Add (new SqlDbTypeMapper (typeof (int), DbType.Int32, SqlDbType.Int));
             types.Add (new SqlDbTypeMapper (typeof (byte[]), DbType.Binary, SqlDbType.Binary));
             types.Add (new SqlDbTypeMapper (typeof (bool), DbType.Boolean, SqlDbType.Bit));
             types.Add (new SqlDbTypeMapper (typeof (byte), DbType.Byte, SqlDbType.TinyInt));
-            // Currency is listed before Decimal, so GetDbType(typeof(decimal)) yields Currency.
-            types.Add (new SqlDbTypeMapper (typeof (decimal), DbType.Currency, SqlDbType.Decimal));
+            types.Add (new SqlDbTypeMapper (typeof (decimal), DbType.Decimal, SqlDbType.Decimal));
             types.Add (new SqlDbTypeMapper (typeof (DateTime), DbType.DateTime, SqlDbType.DateTime));
             types.Add (new SqlDbTypeMapper (typeof (decimal), DbType.Decimal, SqlDbType.Decimal));
-            types.Add (new SqlDbTypeMapper (typeof (double), DbType.Double, SqlDbType.Real));
+            types.Add (new SqlDbTypeMapper (typeof (double), DbType.Double, SqlDbType.Float));
             types.Add (new SqlDbTypeMapper (typeof (Guid), DbType.Guid, SqlDbType.UniqueIdentifier));
             types.Add (new SqlDbTypeMapper (typeof (short), DbType.Int16, SqlDbType.SmallInt));
             types.Add (new SqlDbTypeMapper (typeof (int), DbType.Int32, SqlDbType.Int));
             types.Add (new SqlDbTypeMapper (typeof (long), DbType.Int64, SqlDbType.BigInt));
             types.Add (new SqlDbTypeMapper (typeof (sbyte), DbType.SByte, SqlDbType.Char));
-            types.Add (new SqlDbTypeMapper (typeof (float), DbType.Single, SqlDbType.Float));
+            types.Add (new SqlDbTypeMapper (typeof (float), DbType.Single, SqlDbType.Real));
             types.Add (new SqlDbTypeMapper (typeof (string), DbType.StringFixedLength, SqlDbType.NVarChar));
             types.Add (new SqlDbTypeMapper (typeof (TimeSpan), DbType.Time, SqlDbType.Timestamp));
             types.Add (new SqlDbTypeMapper (typeof (ushort), DbType.UInt16, SqlDbType.SmallInt));
@@ -40,7 +37,7 @@ namespace System.Data.SqlServerCe {
             types.Add (new SqlDbTypeMapper (typeof (string), DbType.Xml, SqlDbType.Xml));
             
             //add some types that sql server data readers returns
-            types.Add (new SqlDbTypeMapper (typeof (short), DbType.Int16, SqlDbType.NChar));
+            types.Add (new SqlDbTypeMapper (typeof (string), DbType.StringFixedLength, SqlDbType.NChar));
             types.Add (new SqlDbTypeMapper (typeof (byte[]), DbType.Binary, SqlDbType.Image));
             types.Add (new SqlDbTypeMapper (typeof (decimal), DbType.Decimal, SqlDbType.Money));
             types.Add (new SqlDbTypeMapper (typeof (string), DbType.String, SqlDbType.NText));

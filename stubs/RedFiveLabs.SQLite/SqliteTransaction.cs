@@ -26,5 +26,10 @@ namespace RedFiveLabs.SQLite
 		{
 			Inner.Rollback ();
 		}
+
+		public void Dispose ()
+		{
+			Inner.Dispose ();
+		}
 	}
 }

@@ -73,6 +73,10 @@ namespace System.Data.SqlServerCe.Tests
 				Assert.Equal ("1 a;2 B;3 -", Table (db));
 				rs.Update ();
 				Assert.Equal ("1 a;2 B;3 -", Table (db));
+				rs.Read ();
+				rs.SetString (1, "C");
+				rs.Update ();
+				Assert.Equal ("1 a;2 B;3 C", Table (db));
 			}
 		}
 
@@ -85,12 +89,16 @@ namespace System.Data.SqlServerCe.Tests
 			using (SqlCeResultSet rs = Open (db, ResultSetOptions.Updatable | ResultSetOptions.Scrollable)) {
 				rs.Read ();
 				rs.Read ();
+				rs.SetString (1, "B");
 				SqlCeUpdatableRecord record = rs.CreateRecord ();
 				record.SetInt32 (0, 4);
 				record.SetString (1, "d");
 				rs.Insert (record);
 				Assert.Equal (2, rs.GetInt32 (0));
+				Assert.Equal ("B", rs.GetString (1));
 				Assert.Equal ("1 a;2 b;3 -;4 d", Table (db));
+				rs.Update ();
+				Assert.Equal ("1 a;2 B;3 -;4 d", Table (db));
 			}
 		}
 
@@ -160,6 +168,82 @@ namespace System.Data.SqlServerCe.Tests
 				Assert.True (rs.Updatable);
 				Assert.False (rs.Scrollable);
 				Assert.Equal (ResultSetSensitivity.Sensitive, rs.Sensitivity);
+				db.Run ("create table f (x float)");
+				using (SqlCeResultSet floats = new SqlCeCommand ("select x from f", db.Connection).ExecuteResultSet (ResultSetOptions.Updatable)) {
+					Assert.Equal (SqlDbType.Float, floats.GetSqlMetaData (0).SqlDbType);
+					Assert.Equal (typeof (double), floats.CreateRecord ().GetFieldType (0));
+				}
+			}
+		}
+
+		[Fact]
+		public void StagedValuesAndDefaultsAreReadBackBeforeTheUpdate ()
+		{
+			using (Database db = new Database (Keyed))
+			using (SqlCeResultSet rs = Open (db, ResultSetOptions.Updatable)) {
+				rs.Read ();
+				rs.SetDefault (1);
+				Assert.True (rs.IsDBNull (1));
+				rs.SetString (1, "x");
+				Assert.Equal ("x", rs.GetString (1));
+				Assert.Equal ("x", rs ["name"]);
+
+				SqlCeUpdatableRecord record = rs.CreateRecord ();
+				Assert.True (record.IsDBNull (1));
+				Assert.Equal (DBNull.Value, record [1]);
+				Assert.Equal (typeof (string), record.GetFieldType (1));
+				Assert.Equal ("NVarChar", record.GetDataTypeName (1));
+				record.SetDefault (1);
+				record.SetInt32 (0, 9);
+				Assert.True (record.IsSetAsDefault (1));
+				Assert.False (record.IsSetAsDefault (0));
+			}
+		}
+
+		[Fact]
+		public void ChunkedGetsOfARecordStopAtTheEndOfTheField ()
+		{
+			using (Database db = new Database (Keyed))
+			using (SqlCeResultSet rs = Open (db, ResultSetOptions.Updatable)) {
+				SqlCeUpdatableRecord record = rs.CreateRecord ();
+				record.SetBytes (0, 0, new byte [] { 1, 2, 3, 4, 5 }, 0, 5);
+				record.SetString (1, "hello");
+				byte [] bytes = new byte [4];
+				Assert.Equal (4, record.GetBytes (0, 0, bytes, 0, 4));
+				Assert.Equal (1, record.GetBytes (0, 4, bytes, 0, 4));
+				Assert.Equal (5, bytes [0]);
+				char [] chars = new char [4];
+				Assert.Equal (5, record.GetChars (1, 0, null, 0, 0));
+				Assert.Equal (1, record.GetChars (1, 4, chars, 0, 4));
+				Assert.Equal ('o', chars [0]);
+			}
+		}
+
+		[Fact]
+		public void UpdateAndDeleteFindTheRowByItsOriginalKey ()
+		{
+			using (Database db = new Database (Keyed + "; create table k (a int, b int, primary key (a, b)); insert into k values (1, 2)")) {
+				using (SqlCeResultSet rs = Open (db, ResultSetOptions.Updatable)) {
+					rs.Read ();
+					rs.SetInt32 (0, 7);
+					rs.Update ();
+					Assert.Equal ("2 b;3 -;7 a", Table (db));
+					rs.SetInt32 (0, 3);
+					rs.Delete ();
+					Assert.Equal ("3 -;7 a", Table (db));
+				}
+				using (SqlCeResultSet rs = new SqlCeCommand ("select * from k", db.Connection).ExecuteResultSet (ResultSetOptions.Updatable)) {
+					rs.Read ();
+					rs.SetInt32 (1, 5);
+					rs.Update ();
+					Assert.Equal ("1 5", db.Scalar ("select a || ' ' || b from k"));
+				}
+				using (SqlCeResultSet rs = new SqlCeCommand ("select id as n, name from t order by n", db.Connection).ExecuteResultSet (ResultSetOptions.Updatable)) {
+					rs.Read ();
+					rs.SetString (1, "c");
+					rs.Update ();
+					Assert.Equal ("3 c;7 a", Table (db));
+				}
 			}
 		}
 

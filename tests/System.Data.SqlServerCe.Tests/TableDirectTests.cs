@@ -170,9 +170,29 @@ namespace System.Data.SqlServerCe.Tests
 			using (SqlCeDataReader reader = ShelfByK (db).ExecuteReader ()) {
 				reader.Seek (DbSeekOptions.Before, 25);
 				reader.Read ();
-				char [] buffer = new char [1];
-				Assert.Equal (1, reader.GetChars (2, 0, buffer, 0, 1));
+				char [] buffer = new char [4];
+				Assert.Equal (1, reader.GetChars (2, 0, null, 0, 0));
+				Assert.Equal (1, reader.GetChars (2, 0, buffer, 0, 4));
 				Assert.Equal ('c', buffer [0]);
+			}
+		}
+
+		[Fact]
+		public void ChunkedGetBytesOfTheSavedRowStopsAtTheEndOfTheField ()
+		{
+			using (Database db = new Database ("create table bin (k int, data varbinary(10)); create index ik_bin on bin (k); " +
+					"insert into bin values (1, X'0102030405'); insert into bin values (2, X'06')")) {
+				SqlCeCommand command = new SqlCeCommand ("bin", db.Connection);
+				command.CommandType = CommandType.TableDirect;
+				command.IndexName = "ik_bin";
+				using (SqlCeDataReader reader = command.ExecuteReader ()) {
+					reader.Seek (DbSeekOptions.Before, 2);
+					reader.Read ();
+					byte [] buffer = new byte [4];
+					Assert.Equal (4, reader.GetBytes (1, 0, buffer, 0, 4));
+					Assert.Equal (1, reader.GetBytes (1, 4, buffer, 0, 4));
+					Assert.Equal (5, buffer [0]);
+				}
 			}
 		}
 

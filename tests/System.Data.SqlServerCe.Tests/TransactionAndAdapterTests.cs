@@ -26,6 +26,19 @@ namespace System.Data.SqlServerCe.Tests
 		}
 
 		[Fact]
+		public void DisposingAnUnfinishedTransactionRollsItBack ()
+		{
+			using (Database db = new Database ("create table t (id int)")) {
+				using (SqlCeTransaction transaction = db.Connection.BeginTransaction ()) {
+					SqlCeCommand insert = new SqlCeCommand ("insert into t values (1)", db.Connection);
+					insert.Transaction = transaction;
+					insert.ExecuteNonQuery ();
+				}
+				Assert.Equal (0L, db.Scalar ("select count(*) from t"));
+			}
+		}
+
+		[Fact]
 		public void FillThroughEachSelectConstructor ()
 		{
 			using (Database db = new Database ("create table t (id int primary key, name nvarchar(10)); insert into t values (1, 'a'); insert into t values (2, 'b')")) {
