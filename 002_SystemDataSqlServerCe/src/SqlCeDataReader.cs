@@ -484,10 +484,13 @@ namespace System.Data.SqlServerCe
             try
             {
                 // recordIndex restarts at -1 for the new result set. resultIndex lets a
-                // re-executed reader find its way back to this set.
+                // re-executed reader find its way back to this set, whose rows are then counted.
                 recordIndex = -1;
                 ++resultIndex;
-                return reader.NextResult();
+                bool hasResult = reader.NextResult();
+                if (hasResult)
+                    GetRecordCount();
+                return hasResult;
             }
             catch (Exception e)
             {

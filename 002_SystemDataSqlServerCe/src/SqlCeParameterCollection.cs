@@ -55,15 +55,10 @@ namespace System.Data.SqlServerCe
 
 		public override int Add (object value)
 		{
-			if (value is SqlCeParameter) {
-				SqlCeParameter param = value as SqlCeParameter;
-				paramList.Add (param);
-				return parameters.Add (param.InternalParameter);
-			} 
-
-			// A non-SqlCe value goes only into the SQLite collection, which leaves paramList one
-			// entry shorter and shifts later indexes.
-			return parameters.Add (value);
+			// A non-SqlCe value is refused, as in Insert, so both lists stay in step.
+			SqlCeParameter param = GetSqlCeParameter (value as DbParameter);
+			paramList.Add (param);
+			return parameters.Add (param.InternalParameter);
 		}
 		
 		public SqlCeParameter Add (SqlCeParameter value)

@@ -298,11 +298,11 @@ namespace System.Data.SqlServerCe {
 		}
 
 		/// <summary>
-		/// This checks the staged record for a null value; it does not report a default marker.
+		/// Reports the default marker that SetDefault leaves on the staged record.
 		/// </summary>
 		public bool IsSetAsDefault (int ordinal)
 		{
-			return UpdatableRecord.IsDBNull (ordinal);
+			return UpdatableRecord.IsSetAsDefault (ordinal);
 		}
 
 		/// <summary>
