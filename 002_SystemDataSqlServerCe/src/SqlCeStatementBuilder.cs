@@ -128,8 +128,9 @@ namespace System.Data.SqlServerCe {
 				if ((bool)row ["IsKey"]) {
 					if (where.Length > 0)
 						where.Append (" and ");
-					where.AppendFormat (CultureInfo.InvariantCulture, "{0} = @Old_{1}", columnName, row ["ColumnName"]);
-					update.Parameters.Add (String.Format ("@Old_{0}", row ["ColumnName"]), md.SqlDbType);
+					string oldFieldName = String.Format ("@Old_{0}", row ["ColumnName"]);
+					where.AppendFormat (CultureInfo.InvariantCulture, "{0} = {1}", columnName, oldFieldName);
+					update.Parameters.Add (oldFieldName, md.SqlDbType);
 				}
 				if (command.Length == 0)
 					command.AppendFormat (CultureInfo.InvariantCulture, "update {0} set ", tableName);
