@@ -168,7 +168,7 @@ namespace System.Data.SqlServerCe {
 
 		public SqlCeUpdatableRecord CreateRecord ()
 		{
-			CheckUpdatablility ();
+			CheckUpdatability ();
 			return CreateRecord (true);
 		}
 
@@ -200,7 +200,7 @@ namespace System.Data.SqlServerCe {
 
 		public void Delete ()
 		{
-			CheckUpdatablility ();
+			CheckUpdatability ();
 
 			// The current row's record is taken while the reader still sits on that row. The reader
 			// is closed before the write runs, and ResetReader reopens it afterwards so the change
@@ -218,7 +218,7 @@ namespace System.Data.SqlServerCe {
 			GetRecordCount ();
 		}
 
-		void CheckUpdatablility ()
+		void CheckUpdatability ()
 		{
 			if (!Updatable)
 				throw new SqlCeException ("The ResultSet is not updatable.");
@@ -235,7 +235,7 @@ namespace System.Data.SqlServerCe {
 		/// </summary>
 		public void Insert (SqlCeUpdatableRecord record, DbInsertOptions insertOptions)
 		{
-			CheckUpdatablility ();
+			CheckUpdatability ();
 
 			int index = RecordIndex;
 			SqlCeUpdatableRecord staged = currentUpdatableRecord;
@@ -257,7 +257,7 @@ namespace System.Data.SqlServerCe {
 
 		public void Update ()
 		{
-			CheckUpdatablility ();
+			CheckUpdatability ();
 
 			SqlCeUpdatableRecord record = UpdatableRecord;
 			if (!IsClosed)
@@ -287,7 +287,7 @@ namespace System.Data.SqlServerCe {
 					pm.Value = record.GetOldValue (index) ?? DBNull.Value;
 				} else {
 					int index = ColumnNameLookup.GetIndex (name);
-					pm.Value = record.IsDBNull (index) ? DBNull.Value : (object) record.GetValue (index);
+					pm.Value = record.IsDBNull (index) ? DBNull.Value : record.GetValue (index);
 				}
 			}
 		}
