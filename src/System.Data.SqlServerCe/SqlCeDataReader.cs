@@ -561,20 +561,20 @@ namespace System.Data.SqlServerCe
                             if (srcV != null && srcV != DBNull.Value)
                             {
                                 //CompareTo != 0 => object is not matched (not equal)
-                                int lessThan = Compare(startVal, srcV);
-                                int greaterThan = Compare(endVal, srcV);
-                                // lessThan compares the stored value against the range start. Zero
-                                // means equal; a negative value means the row lies below the
-                                // start. Match needs exact equality with the start value.
-                                if ((rangeOptions & DbRangeOptions.Match) != 0 && lessThan != 0)
+                                int startComparison = Compare(startVal, srcV);
+                                int endComparison = Compare(endVal, srcV);
+                                // startComparison compares the stored value against the range
+                                // start. Zero means equal; a negative value means the row lies
+                                // below the start. Match needs exact equality with the start value.
+                                if ((rangeOptions & DbRangeOptions.Match) != 0 && startComparison != 0)
                                 {
                                     isValid = false;
                                 }
-                                else if ((rangeOptions & DbRangeOptions.ExclusiveStart) != 0 && lessThan <= 0)
+                                else if ((rangeOptions & DbRangeOptions.ExclusiveStart) != 0 && startComparison <= 0)
                                 {
                                     isValid = false;
                                 }
-                                else if (lessThan < 0)
+                                else if (startComparison < 0)
                                 {
                                     isValid = false;
                                 }
@@ -583,7 +583,7 @@ namespace System.Data.SqlServerCe
                                 // past.
                                 if ((rangeOptions & DbRangeOptions.ExclusiveEnd) != 0)
                                 {
-                                    if (greaterThan >= 0)
+                                    if (endComparison >= 0)
                                     {
                                         reader.Close();
                                         return false;   
@@ -594,7 +594,7 @@ namespace System.Data.SqlServerCe
                                 // scan. With Prefix, only ExclusiveEnd can stop it here.
                                 if ((rangeOptions & DbRangeOptions.Prefix) == 0)
                                 {
-                                    if (greaterThan > 0)
+                                    if (endComparison > 0)
                                     {
                                         reader.Close();
                                         return false;
@@ -650,7 +650,7 @@ namespace System.Data.SqlServerCe
                     GetStartAndEndValue(i, out startVal, out endVal);
                     string column = indexColumns[i];
                     // Index columns beyond the supplied values get a null key. That always
-                    // compares as -1, so the row fails the final lessThan check.
+                    // compares as -1, so the row fails the final keyComparison check.
                     if (i < index.Length)
                     {
                         sval = index[i];
@@ -669,31 +669,31 @@ namespace System.Data.SqlServerCe
                     if (srcV != null && srcV != DBNull.Value)
                     {
                         //CompareTo != 0 => object is not matched (not equal)
-                        int lessThan = Compare(sval, srcV);
-                        int greaterThan = Compare(endVal, srcV);
+                        int keyComparison = Compare(sval, srcV);
+                        int endComparison = Compare(endVal, srcV);
 
                         // After means > the value being matched.
-                        if ((options & DbSeekOptions.After) != 0 && lessThan <= 0)
+                        if ((options & DbSeekOptions.After) != 0 && keyComparison <= 0)
                         {
                             isValid = false;
                         }
-                        else if ((options & DbSeekOptions.Before) != 0 && lessThan < 0)
+                        else if ((options & DbSeekOptions.Before) != 0 && keyComparison < 0)
                         {
                             isValid = false;
                         }
-                        else if ((options & DbSeekOptions.BeforeEqual) != 0 && lessThan < 0)
+                        else if ((options & DbSeekOptions.BeforeEqual) != 0 && keyComparison < 0)
                         {
                             isValid = false;
                         }
-                        else if ((options & DbSeekOptions.LastEqual) != 0 && lessThan <= 0)
+                        else if ((options & DbSeekOptions.LastEqual) != 0 && keyComparison <= 0)
                         {
                             isValid = false;
                         }
-                        else if ((options & DbSeekOptions.FirstEqual) != 0 && lessThan != 0)
+                        else if ((options & DbSeekOptions.FirstEqual) != 0 && keyComparison != 0)
                         {
                             isValid = false;
                         }
-                        else if (lessThan< 0)
+                        else if (keyComparison< 0)
                         {
                             isValid = false;
                         }
@@ -708,21 +708,21 @@ namespace System.Data.SqlServerCe
                                 SaveLastRow();
                         }
                         // For LastEqual, return the previous row (assuming it matches) 
-                        if (!isValid && lessThan== 0 && (options & DbSeekOptions.LastEqual) != 0)
+                        if (!isValid && keyComparison== 0 && (options & DbSeekOptions.LastEqual) != 0)
                             SaveLastRow();
 
                         // For BeforeEqual, return the current row
-                        if (lessThan == 0 && (options & DbSeekOptions.BeforeEqual) != 0)
+                        if (keyComparison == 0 && (options & DbSeekOptions.BeforeEqual) != 0)
                             lastRow = null;
 
 						// The end bound still applies during Seek. It is checked against the range
 						// end, not the seek key.
 						if ((rangeOptions & DbRangeOptions.ExclusiveEnd) != 0)
                         {
-                            if (greaterThan>= 0)
+                            if (endComparison>= 0)
                                 return false;
                         }
-                        else if (greaterThan> 0)
+                        else if (endComparison> 0)
                         {
                             return false;
                         }
